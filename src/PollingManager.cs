@@ -583,10 +583,9 @@ namespace FENDARIA
             ushort frameCrc = (ushort)(frame[frameLength - 2] | (frame[frameLength - 1] << 8));
             if (crc != frameCrc)
             {
-                // On a CRC mismatch, one byte is dropped and false is returned. Resync continues
-                // only when more data arrives.
+                // On a CRC mismatch, one byte is dropped and the rest of the buffer is tried again.
                 buffer.RemoveAt(0);
-                return false;
+                return TryExtractFrame(buffer, out frame);
             }
 
             // 成功提取一帧，清理缓冲
