@@ -1,6 +1,6 @@
 #!/usr/bin/env bash
 # Runs example/ against DeviceStandIn on a socat pty pair: the example on the near end, the
-# stand-in on the far end. Needs a display (xvfb-run -a bash run-example.sh on a headless machine).
+# stand-in on the far end. Needs a display (on a headless machine, under xvfb-run as the README says).
 set -euo pipefail
 cd "$(dirname "$0")"
 . stubs/prepare.sh

@@ -5,4 +5,6 @@ set -euo pipefail
 cd "$(dirname "$0")"
 . stubs/prepare.sh
 dotnet build tests/FENDARIA.Tests
-LD_PRELOAD="$PTY_WRAPPER" xvfb-run -a dotnet test tests/FENDARIA.Tests --no-build
+# -noreset: without it Xvfb resets when its first client leaves, and Mono's WinForms, opening
+# the display right after, now and then finds none.
+LD_PRELOAD="$PTY_WRAPPER" xvfb-run -a -s "-screen 0 1280x1024x24 -noreset" dotnet test tests/FENDARIA.Tests --no-build

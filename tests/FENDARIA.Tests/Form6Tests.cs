@@ -100,7 +100,8 @@ namespace FENDARIA.Tests
             Call("Serial_GetDeviceInfo", 1);
             _module.ReadLine();
             _module.Write("ERROR\r\n");
-            Assert.True(PtyPair.Until(() => Get<TextBox>(_form, "TextIPUrl").Text == "Err", 2000, true));
+            Assert.True(PtyPair.Until(() => ButtonsEnabled(true), 2000, true));
+            Assert.Equal("Err", Get<TextBox>(_form, "TextIPUrl").Text);
             Assert.Equal("Err", Get<TextBox>(_form, "TextPortNum").Text);
         }
 
