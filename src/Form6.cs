@@ -177,8 +177,8 @@ namespace FENDARIA
             //受到的数据组合，假如1次没有收全
             if (bytes[bytes.Length - 1] != 0x0a)
             {
-                Array.Copy(bytes, 0, receiveData, 0, bytes.Length);
-                receiveCount = bytes.Length;
+                Array.Copy(bytes, 0, receiveData, receiveCount, bytes.Length);
+                receiveCount += bytes.Length;
             }
             else
             {

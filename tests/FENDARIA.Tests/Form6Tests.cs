@@ -126,7 +126,12 @@ namespace FENDARIA.Tests
         {
             Call("Serial_GetDeviceInfo", 2);
             Assert.Equal("get user=", _module.ReadLine());
-            _module.Write("User:\"bob\",Pwd:\"secret\"\r\n");
+            // A reply that comes in three chunks is joined.
+            foreach (string chunk in new[] { "User:\"bob\",", "Pwd:\"secret\"", "\r\n" })
+            {
+                _module.Write(chunk);
+                Thread.Sleep(150);
+            }
             Assert.True(PtyPair.Until(() => Get<TextBox>(_form, "TextPassword").Text == "secret", 2000, true));
             Assert.Equal("bob", Get<TextBox>(_form, "TextUserName").Text);
 
