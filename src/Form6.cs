@@ -177,6 +177,8 @@ namespace FENDARIA
             //受到的数据组合，假如1次没有收全
             if (bytes[bytes.Length - 1] != 0x0a)
             {
+                if (receiveCount + bytes.Length > receiveData.Length)
+                    Array.Resize(ref receiveData, receiveCount + bytes.Length);
                 Array.Copy(bytes, 0, receiveData, receiveCount, bytes.Length);
                 receiveCount += bytes.Length;
             }
@@ -208,12 +210,19 @@ namespace FENDARIA
                 timer1?.Stop();
             }));
 
-            Console.WriteLine(codeList[0] + "收到回复" + $"{DateTime.Now: HH: mm: ss.fff}");
-            //获取发送指令
-            string order = codeList[0];
+            string order;
+            // The timeout tick on the UI thread takes commands from the same list.
+            lock (codeList)
+            {
+                // The tick has already dropped the command: the late reply is ignored.
+                if (codeList.Count == 0) return;
+                Console.WriteLine(codeList[0] + "收到回复" + $"{DateTime.Now: HH: mm: ss.fff}");
+                //获取发送指令
+                order = codeList[0];
 
-            //移除已处理指令
-            codeList.RemoveAt(0);
+                //移除已处理指令
+                codeList.RemoveAt(0);
+            }
 
             //指令列表
             if (codeList.Count > 0)
@@ -516,12 +525,19 @@ namespace FENDARIA
         /// <param name="e"></param>
         private void Timer1_Tick(object sender, EventArgs e)
         {
-            // Timeout: the oldest pending command is dropped unanswered.
-            if (codeList.Count > 0)
+            string order = null;
+            lock (codeList)
             {
-                Console.WriteLine(codeList[0] + "没收到");
-                string order = codeList[0];
-                codeList.RemoveAt(0);
+                if (codeList.Count > 0)
+                {
+                    order = codeList[0];
+                    codeList.RemoveAt(0);
+                }
+            }
+            // Timeout: the oldest pending command is dropped unanswered.
+            if (order != null)
+            {
+                Console.WriteLine(order + "没收到");
                 this.Invoke(new Action(() =>
                 {
                     // A failed read clears the fields and sets the cache to null.

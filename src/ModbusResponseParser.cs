@@ -80,6 +80,11 @@ namespace FENDARIA
             //读取功能码  06
             else if (response[1] == 6)
             {
+                // The echo is always 8 bytes long.
+                if (response.Length != 8)
+                {
+                    return false;
+                }
                 //获取CRC
                 ushort ccrc = ComputeCRC(response, 6);
                 // A function 06 reply echoes the request. The CRC covers bytes 0 to 5, and data is

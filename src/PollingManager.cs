@@ -159,6 +159,11 @@ namespace FENDARIA
                     {
                         Console.WriteLine("轮询线程异常：" + ex.ToString());
                     }
+                    finally
+                    {
+                        // However the loop ends, polling counts as stopped and may start again.
+                        _running = false;
+                    }
                 }, _cts.Token);
             }
         }

@@ -103,6 +103,16 @@ namespace FENDARIA.Tests
             Assert.True(PtyPair.Until(() => ButtonsEnabled(true), 2000, true));
             Assert.Equal("Err", Get<TextBox>(_form, "TextIPUrl").Text);
             Assert.Equal("Err", Get<TextBox>(_form, "TextPortNum").Text);
+
+            // A reply of over 255 bytes, the first part without its line end.
+            string host = new string('h', 300);
+            Call("Serial_GetDeviceInfo", 1);
+            _module.ReadLine();
+            _module.Write("dst=86-99," + host + ",6000,15");
+            Thread.Sleep(150);
+            _module.Write("\r\n");
+            Assert.True(PtyPair.Until(() => ButtonsEnabled(true), 2000, true));
+            Assert.Equal(host, Get<TextBox>(_form, "TextIPUrl").Text);
         }
 
         [Fact]
@@ -182,6 +192,20 @@ namespace FENDARIA.Tests
             Assert.Equal("get dst=?", _module.ReadLine());
             _module.Write("dst=86-99,localhost,5000,30\r\n");
             Assert.True(PtyPair.Until(() => Get<TextBox>(_form, "TextIPUrl").Text == "localhost", 2000, true));
+
+            // The reply comes while the busy dialog times the read out: later replies still arrive.
+            Call("Serial_GetDeviceInfo", 1);
+            _module.ReadLine();
+            _module.Write("ERROR\r\n");
+            Thread.Sleep(300);
+            typeof(Form6).GetMethod("Timer1_Tick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(_form, new object[] { null, EventArgs.Empty });
+            // Lets the late reply's handler run to its end.
+            PtyPair.Until(() => false, 300, true);
+            Assert.True(ButtonsEnabled(true));
+            Call("Serial_GetDeviceInfo", 1);
+            _module.ReadLine();
+            _module.Write("dst=86-99,example.org,6000,15\r\n");
+            Assert.True(PtyPair.Until(() => Get<TextBox>(_form, "TextIPUrl").Text == "example.org", 2000, true));
         }
     }
 }

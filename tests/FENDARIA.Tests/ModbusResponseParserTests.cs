@@ -33,6 +33,7 @@ namespace FENDARIA.Tests
             Assert.False(ModbusResponseParser.TryParseResponse(echo, out _, out _));
             byte[] shortReply = WithCrc(0x01, 0x03, 0x04, 0x00, 0x65, 0, 0);
             Assert.False(ModbusResponseParser.TryParseResponse(shortReply, out _, out _));
+            Assert.False(ModbusResponseParser.TryParseResponse(new byte[] { 0x01, 0x06, 0x00, 0x0A, 0x00 }, out _, out _));
         }
 
         internal static byte[] WithCrc(params byte[] frame)

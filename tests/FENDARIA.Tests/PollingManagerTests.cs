@@ -116,6 +116,13 @@ namespace FENDARIA.Tests
                 polling.StartPolling();
                 Assert.False(polling.SendData(1, 0x0A, new byte[] { 0x00, 0x05 }));
                 polling.StopPolling();
+
+                // A port closed under the loop ends it; once the port is open again, writes go out.
+                polling.StartPolling();
+                serial.Close();
+                Assert.True(PtyPair.Until(() => !polling.IsRunning, 3000));
+                serial.Open();
+                Assert.True(polling.SendData(1, 0x0A, new byte[] { 0x00, 0x05 }));
                 serial.Close();
             }
         }
