@@ -210,19 +210,10 @@ namespace FENDARIA
                 timer1?.Stop();
             }));
 
-            string order;
-            // The timeout tick on the UI thread takes commands from the same list.
-            lock (codeList)
-            {
-                // The tick has already dropped the command: the late reply is ignored.
-                if (codeList.Count == 0) return;
-                Console.WriteLine(codeList[0] + "收到回复" + $"{DateTime.Now: HH: mm: ss.fff}");
-                //获取发送指令
-                order = codeList[0];
-
-                //移除已处理指令
-                codeList.RemoveAt(0);
-            }
+            //获取发送指令. A reply whose command the timeout tick has already dropped is ignored.
+            string order = TakeOldestCommand();
+            if (order == null) return;
+            Console.WriteLine(order + "收到回复" + $"{DateTime.Now: HH: mm: ss.fff}");
 
             //指令列表
             if (codeList.Count > 0)
@@ -519,21 +510,28 @@ namespace FENDARIA
         }
 
         /// <summary>
+        /// Takes the oldest pending command, or null when none is left. The serial thread's reply
+        /// handler and the UI thread's timeout tick both take from codeList, so under a lock.
+        /// </summary>
+        private string TakeOldestCommand()
+        {
+            lock (codeList)
+            {
+                if (codeList.Count == 0) return null;
+                string order = codeList[0];
+                codeList.RemoveAt(0);
+                return order;
+            }
+        }
+
+        /// <summary>
         /// 接收时钟
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
         private void Timer1_Tick(object sender, EventArgs e)
         {
-            string order = null;
-            lock (codeList)
-            {
-                if (codeList.Count > 0)
-                {
-                    order = codeList[0];
-                    codeList.RemoveAt(0);
-                }
-            }
+            string order = TakeOldestCommand();
             // Timeout: the oldest pending command is dropped unanswered.
             if (order != null)
             {
