@@ -132,7 +132,7 @@ namespace FENDARIA
                             if (sendResult)
                             {
                                 //方便UI界面取当前轮询的设备地址
-                                putCurrentDeviceIndex?.Invoke((int)(device.Address));
+                                putCurrentDeviceIndex?.Invoke(device.Address);
 
                                 // 等待响应的超时时间使用command.TimeoutMs
                                 bool received = await WaitForResponseAsync(command.TimeoutMs);
@@ -554,7 +554,6 @@ namespace FENDARIA
             if (buffer.Count < 5)
                 return false;
 
-            byte addr  = buffer[0];
             byte func  = buffer[1];
             int frameLength = 0;
 
