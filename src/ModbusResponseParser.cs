@@ -86,12 +86,12 @@ namespace FENDARIA
                     return false;
                 }
                 //获取CRC
-                ushort ccrc = ComputeCRC(response, 6);
+                ushort calculatedCRC = ComputeCRC(response, 6);
                 // A function 06 reply echoes the request. The CRC covers bytes 0 to 5, and data is
                 // the two echoed value bytes at 4 and 5.
-                ushort ecrc = (ushort)(response[response.Length - 2] | (response[response.Length - 1] << 8));
+                ushort receivedCRC = (ushort)(response[response.Length - 2] | (response[response.Length - 1] << 8));
 
-                if (ccrc != ecrc)
+                if (calculatedCRC != receivedCRC)
                 {
                     return false;
                 }
