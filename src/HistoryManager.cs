@@ -122,7 +122,7 @@ namespace FENDARIA
 
                     foreach (var monthDate in monthRange)
                     {
-                        var tableName = "history_" + monthDate.ToString("yyyyMM");
+                        var tableName = GetTableName(monthDate);
 
                         // 检查表是否存在
                         if (!TableExists(conn, tableName))
@@ -533,8 +533,7 @@ namespace FENDARIA
         public void DeleteDataByYearAndMonth(int year, int month)
         {
             // Day 1 is arbitrary, since only year and month pick the table.
-            DateTime month1 = new DateTime(year, month, 1);
-            DeleteMonth(month1);
+            DeleteMonth(new DateTime(year, month, 1));
         }
 
         /// <summary>
@@ -573,8 +572,7 @@ namespace FENDARIA
         /// <param name="deviceAddress"></param>
         public void DeleteDeviceDataInMonthNum(int year, int month, byte deviceAddress)
         {
-            var time = new DateTime(year, month, 1);
-            DeleteDeviceDataInMonth(time, deviceAddress);
+            DeleteDeviceDataInMonth(new DateTime(year, month, 1), deviceAddress);
         }
     }
 }
